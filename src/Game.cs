@@ -157,6 +157,7 @@ namespace PolygonFrenzy
             _debugCanvas.Margin = new Thickness(0.0);
 
             _canvas.Children.Add(_debugCanvas);
+            _page.KeyUp += onKeyUp;
 
             // A zero gravity vector makes polygons drift only from their impulses and collisions.
             _physics = new PhysicsSimulator(Vector2.Zero);
@@ -236,6 +237,7 @@ namespace PolygonFrenzy
 
             _pageNotified = false;
             Game.IsComplete = false;
+            Game.IsGameOver = false;
             _numDestPolygons = 0;
 
             if (animate)

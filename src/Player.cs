@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.Windows.Controls;
+using System.Windows.Input;
 
 using Sterlingware.Silverlight;
 using FarseerGames.FarseerPhysics.Collisions;
@@ -111,6 +112,8 @@ namespace PolygonFrenzy
             _part.Body.RotationalDragCoefficient = 1000f;
             //register collision
             _part.Geom.OnCollision += onCollision;
+            // Lets the bullets' collision handler recognise the ship
+            _part.Geom.Tag = this;
 
             //Create the bullets
             _bullets = new Pool<Bullet>(15);
@@ -245,6 +248,7 @@ namespace PolygonFrenzy
             if (_isGameOver)
                 return; // don't change anything already game over
             _isGameOver = true;
+            Game.IsGameOver = true;
             // Inc dead count
             DeadCount++;
             // animate the destroy of this player
