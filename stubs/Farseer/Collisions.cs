@@ -81,7 +81,7 @@ namespace FarseerGames.FarseerPhysics.Collisions
         public object Tag { get; set; }
         public bool CollisionEnabled { get; set; } = true;
         public float FrictionCoefficient { get; set; } = 0.2f;
-        public float RestitutionCoefficient { get; set; } = 0.5f;
+        public float RestitutionCoefficient { get; set; } = 1f;
         public Vertices LocalVertices { get; private set; }
         public Body Body { get; private set; }
 
@@ -109,7 +109,7 @@ namespace FarseerGames.FarseerPhysics.Collisions
             int count = LocalVertices.Count;
             if (_localNormals.Length != count)
             {
-                BuildLocalNormals();
+                buildLocalNormals();
             }
             else if (_cachedRevision == Body.Revision)
             {
@@ -136,7 +136,7 @@ namespace FarseerGames.FarseerPhysics.Collisions
         }
 
         // Outward normals whichever way the outline winds; a zero-length edge keeps a zero normal.
-        private void BuildLocalNormals()
+        private void buildLocalNormals()
         {
             int count = LocalVertices.Count;
             float area = 0f;

@@ -9,9 +9,8 @@ namespace FarseerGames.FarseerPhysics
 {
     public class PhysicsSimulator
     {
-        // Overlap left alone, and the share of the rest pushed out each step.
-        private const float Slop = 0.01f;
-        private const float CorrectionRate = 0.5f;
+        // Bodies are pushed this far past touching, so that one meeting is one contact.
+        private const float Margin = 0.01f;
 
         private Vector2 _gravity;
         // Reused for every touching pair so a step does not allocate.
@@ -67,20 +66,20 @@ namespace FarseerGames.FarseerPhysics
                     b.Refresh();
                     if (a.MaxX >= b.MinX && b.MaxX >= a.MinX && a.MaxY >= b.MinY && b.MaxY >= a.MinY)
                     {
-                        Collide(a, b);
+                        collide(a, b);
                     }
                 }
             }
         }
 
         // Separating axis test, then contacts, both handlers and the response.
-        private void Collide(Geom a, Geom b)
+        private void collide(Geom a, Geom b)
         {
             int edgeA;
             int edgeB = 0;
-            float separationA = MaxSeparation(a, b, out edgeA);
-            float separationB = separationA > 0f ? 0f : MaxSeparation(b, a, out edgeB);
-            if (separationA > 0f || separationB > 0f)
+            float separationA = maxSeparation(a, b, out edgeA);
+            float separationB = separationA > 0f ? 0f : maxSeparation(b, a, out edgeB);
+            if (separationA >= 0f || separationB >= 0f)
             {
                 return;
             }
@@ -88,20 +87,20 @@ namespace FarseerGames.FarseerPhysics
             Vector2 normal = separationA >= separationB ? a.WorldNormals[edgeA] : -b.WorldNormals[edgeB];
             float depth = -Math.Max(separationA, separationB);
             _contacts.Clear();
-            AddInsidePoints(b, a, normal, depth);
-            AddInsidePoints(a, b, normal, depth);
+            addInsidePoints(b, a, normal, depth);
+            addInsidePoints(a, b, normal, depth);
 
             // Both handlers always run; a missing one counts as true.
             bool keepA = a.OnCollision == null || a.OnCollision(a, b, _contacts);
             bool keepB = b.OnCollision == null || b.OnCollision(b, a, _contacts);
             if (keepA && keepB)
             {
-                Resolve(a, b, normal, depth);
+                resolve(a, b, normal, depth);
             }
         }
 
         // Largest gap between b and any edge line of a; negative on every edge means overlap.
-        private static float MaxSeparation(Geom a, Geom b, out int bestEdge)
+        private static float maxSeparation(Geom a, Geom b, out int bestEdge)
         {
             Vertices va = a.WorldVertices;
             Vertices vb = b.WorldVertices;
@@ -130,7 +129,7 @@ namespace FarseerGames.FarseerPhysics
         }
 
         // Lists the vertices of 'points' lying inside 'shape', up to MaxContactsToDetect in all.
-        private void AddInsidePoints(Geom points, Geom shape, Vector2 normal, float depth)
+        private void addInsidePoints(Geom points, Geom shape, Vector2 normal, float depth)
         {
             Vertices vp = points.WorldVertices;
             Vertices vs = shape.WorldVertices;
@@ -150,7 +149,7 @@ namespace FarseerGames.FarseerPhysics
         }
 
         // Pushes the bodies apart by inverse mass, then applies a bounce and a friction impulse.
-        private void Resolve(Geom a, Geom b, Vector2 normal, float depth)
+        private void resolve(Geom a, Geom b, Vector2 normal, float depth)
         {
             Body bodyA = a.Body;
             Body bodyB = b.Body;
@@ -161,7 +160,7 @@ namespace FarseerGames.FarseerPhysics
             {
                 return;
             }
-            Vector2 push = normal * (Math.Max(depth - Slop, 0f) * CorrectionRate / inverseSum);
+            Vector2 push = normal * ((depth + Margin) / inverseSum);
             if (inverseA > 0f)
             {
                 bodyA.Position -= push * inverseA;

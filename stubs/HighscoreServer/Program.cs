@@ -43,12 +43,12 @@ namespace HighscoreServer
             // Each app keeps its own rows
             List<Row> rows = new List<Row>();
             WebApplication app = builder.Build();
-            app.MapGet("/asteroid/setHighscore.php", (HttpRequest request) => SetHighscore(rows, request));
-            app.MapGet("/asteroid/getHighscore.php", (HttpRequest request) => GetHighscore(rows, request));
+            app.MapGet("/asteroid/setHighscore.php", (HttpRequest request) => setHighscore(rows, request));
+            app.MapGet("/asteroid/getHighscore.php", (HttpRequest request) => getHighscore(rows, request));
             return app;
         }
 
-        private static string SetHighscore(List<Row> rows, HttpRequest request)
+        private static string setHighscore(List<Row> rows, HttpRequest request)
         {
             string[] values = new string[_fields.Length];
             string text = "";
@@ -57,7 +57,7 @@ namespace HighscoreServer
                 values[i] = request.Query[_fields[i]].ToString();
                 text += values[i];
             }
-            if (!KeyMatches(request, text))
+            if (!keyMatches(request, text))
             {
                 return "-1";
             }
@@ -69,7 +69,7 @@ namespace HighscoreServer
             return "1";
         }
 
-        private static string GetHighscore(List<Row> rows, HttpRequest request)
+        private static string getHighscore(List<Row> rows, HttpRequest request)
         {
             string range = request.Query["range"].ToString();
             DateTime since = DateTime.MinValue;
@@ -85,7 +85,7 @@ namespace HighscoreServer
             {
                 return "-1";
             }
-            if (!KeyMatches(request, range))
+            if (!keyMatches(request, range))
             {
                 return "-1";
             }
@@ -123,7 +123,7 @@ namespace HighscoreServer
             return root.ToString(SaveOptions.DisableFormatting);
         }
 
-        private static bool KeyMatches(HttpRequest request, string text)
+        private static bool keyMatches(HttpRequest request, string text)
         {
             byte[] hash = SHA1.HashData(Encoding.UTF8.GetBytes(text + _salt));
             return request.Query["k"].ToString() == Convert.ToHexStringLower(hash);
