@@ -139,6 +139,9 @@ namespace Host
                 brush(tree, " stroke=", ((Shape)element).Stroke);
                 brush(tree, " fill=", ((Shape)element).Fill);
             }
+            // Text is filled with its foreground
+            if (element is TextBlock)
+                brush(tree, " fill=", ((TextBlock)element).Foreground);
             if (!double.IsNaN(fe.Width))
                 tree.Append(" width=").Append(number(fe.Width));
             if (element is MediaElement)
