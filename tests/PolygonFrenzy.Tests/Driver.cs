@@ -86,12 +86,22 @@ namespace PolygonFrenzy.Tests
             Do("up " + key);
         }
 
-        // Fires at the polygon, held still below the ship, with a bullet of the colour
+        // Holds the polygon still at the point and fires at it from the start with a bullet of the colour
         public void ShootAt(Polygon polygon, float x, float y, int colorIndex)
         {
             Hold(polygon, x, y);
             Aim(x, y);
             Shoot(colorIndex);
+        }
+
+        // Destroys the two polygons of level 2, one shot half a second after the other
+        public void DestroyBoth()
+        {
+            Polygon first = Polygons[0], second = Polygons[1];
+            Hold(second, 150, 300);
+            ShootAt(first, 240, 320, first.ColorIndex);
+            Plugin.Wait(500);
+            ShootAt(second, 150, 300, second.ColorIndex);
         }
     }
 }

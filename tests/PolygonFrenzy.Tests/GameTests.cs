@@ -155,12 +155,8 @@ namespace PolygonFrenzy.Tests
             Assert.True(d.WaitFor(() => d.Page.tbCompleteSTransform.ScaleX > 0, 3000));
 
             Assert.True(d.WaitFor(() => d.Page.tbLevel.Text == "Level 2" && !d.Page.IsPaused, 3000));
-            Polygon first = d.Polygons[0], second = d.Polygons[1];
-            d.Hold(second, 150, 300);
-            d.ShootAt(first, 240, 320, first.ColorIndex);
-            d.Plugin.Wait(500);
-            d.ShootAt(second, 150, 300, second.ColorIndex);
-            Assert.True(d.WaitFor(() => first.IsDestroyed && second.IsDestroyed, 1000));
+            d.DestroyBoth();
+            Assert.True(d.WaitFor(() => d.Polygons.All(p => p.IsDestroyed), 1000));
             Assert.True(d.WaitFor(() => !string.IsNullOrEmpty(d.Page.tbSkillComment.Text), 1500));
             Assert.Contains(d.Page.tbSkillComment.Text, new[] { "nice double", "sweet combo!" });
         }
@@ -221,11 +217,7 @@ namespace PolygonFrenzy.Tests
             // Past level 24 the end screen shows instead of a next level
             object game = typeof(MainPage).GetField("_game", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(d.Page);
             typeof(Game).GetField("_levelIndex", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(game, 24);
-            Polygon first = d.Polygons[0], second = d.Polygons[1];
-            d.Hold(second, 150, 300);
-            d.ShootAt(first, 240, 320, first.ColorIndex);
-            d.Plugin.Wait(500);
-            d.ShootAt(second, 150, 300, second.ColorIndex);
+            d.DestroyBoth();
             Assert.True(d.WaitFor(() => d.Page.gdEndGame.Visibility == Visibility.Visible, 4500));
             Assert.Equal(2, d.Polygons.Count);
         }
