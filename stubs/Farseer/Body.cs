@@ -35,7 +35,7 @@ namespace FarseerGames.FarseerPhysics.Dynamics
         public Vector2 LinearVelocity { get; set; }
         public bool IsStatic { get; set; }
         public bool IgnoreGravity { get; set; }
-        public float Mass { get; set; }
+        internal float Mass { get; set; }
         public float MomentOfInertia { get; set; }
         public bool IsQuadraticDragEnabled { get; set; }
         public float QuadraticDragCoefficient { get; set; } = 0.001f;

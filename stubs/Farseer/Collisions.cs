@@ -83,7 +83,7 @@ namespace FarseerGames.FarseerPhysics.Collisions
         public float FrictionCoefficient { get; set; } = 0.2f;
         public float RestitutionCoefficient { get; set; } = 1f;
         public Vertices LocalVertices { get; private set; }
-        public Body Body { get; private set; }
+        internal Body Body { get; private set; }
 
         public Vertices WorldVertices
         {
