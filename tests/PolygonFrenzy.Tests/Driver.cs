@@ -94,6 +94,13 @@ namespace PolygonFrenzy.Tests
             Shoot(colorIndex);
         }
 
+        // Holds the polygon on the ship's nose, until the Game Over screen shows
+        public void Die()
+        {
+            Hold(Polygons[0], 240, 225);
+            Assert.True(WaitFor(() => Page.gdGameOver.Visibility == Visibility.Visible, 3000));
+        }
+
         // Destroys the two polygons of level 2, one shot half a second after the other
         public void DestroyBoth()
         {

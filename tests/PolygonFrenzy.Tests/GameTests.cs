@@ -242,8 +242,7 @@ namespace PolygonFrenzy.Tests
             Assert.Single(d.Polygons);
             Assert.True(d.WaitFor(() => !d.Page.IsPaused, 1500));
 
-            d.Hold(d.Polygons[0], 240, 225);
-            Assert.True(d.WaitFor(() => d.Page.gdGameOver.Visibility == Visibility.Visible, 3000));
+            d.Die();
             d.Do("click tbExit");
             Assert.Equal(Visibility.Visible, d.Page.gdMainMenu.Visibility);
             Assert.Equal(Visibility.Visible, d.Page.gdSubmitHighscore.Visibility);

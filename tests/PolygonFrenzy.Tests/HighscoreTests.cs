@@ -60,8 +60,7 @@ namespace PolygonFrenzy.Tests
         {
             Driver d = new Driver();
             d.Play();
-            d.Hold(d.Polygons[0], 240, 225);
-            Assert.True(d.WaitFor(() => d.Page.gdGameOver.Visibility == Visibility.Visible, 3000));
+            d.Die();
             d.Do("click tbExit");
             Assert.Equal("1", d.Page.tbLevelReached1.Text);
             Assert.Equal("st", d.Page.tbStatText12.Text);
