@@ -220,10 +220,8 @@ namespace PolygonFrenzy
 
                 addPolygon(p);
 
-                // The direction depends on the total count, not on each polygon's row. Small
-                // levels push everything upward, and levels of 12 or more push everything
-                // downward.
-                if (numPolygons < 12)
+                // The top rows are pushed upward and the rows below downward, away from the ship.
+                if (i < 12)
                 {
                     p.Body.ApplyImpulse(getUpwardImpulse());
                 }
@@ -383,10 +381,11 @@ namespace PolygonFrenzy
 		private void deletePlayer()
 		{
 			_player.Delete();
-			// This empties the whole simulator and canvas, not just the player, including the
-			// debug canvas added in Load.
+			// This empties the whole simulator and canvas, not just the player; the debug canvas
+			// added in Load goes back on.
 			_physics.Clear();
 			_canvas.Children.Clear();
+			_canvas.Children.Add(_debugCanvas);
 
 			GC.Collect();
 		}

@@ -36,6 +36,14 @@ namespace PolygonFrenzy.Tests
         }
 
         [Fact]
+        public void DemoLaunchesTheTopRowsUpAndTheBottomRowDown()
+        {
+            Driver d = new Driver();
+            foreach (Polygon p in d.Polygons)
+                Assert.Equal(p.Body.Position.Y < 200, p.Body.LinearVelocity.Y < 0);
+        }
+
+        [Fact]
         public void PlayGrowsLevelOneInAndStartsTheClock()
         {
             Driver d = new Driver();
@@ -289,6 +297,13 @@ namespace PolygonFrenzy.Tests
             Assert.Contains(debug.Children, e => e is Ellipse);
             d.Do("down D1\nup D1\nwait 50");
             Assert.Empty(debug.Children);
+
+            // After a game's Exit the outlines still show
+            d.Play();
+            d.Die();
+            d.Do("click tbExit\ndown D1\nup D1\nwait 50");
+            Assert.Same(debug, d.Page.gameCanvas.Children[0]);
+            Assert.Contains(debug.Children, e => e is Line);
         }
 
         [Fact]
