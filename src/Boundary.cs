@@ -41,5 +41,14 @@ namespace PolygonFrenzy
                 _geoms[i].RestitutionCoefficient = 1f;
             }
         }
+        // Takes the four walls out of the simulator
+        public void Remove(PhysicsSimulator s)
+        {
+            for (int i = 0; i < 4; i++)
+            {
+                s.Remove(_bodies[i]);
+                s.Remove(_geoms[i]);
+            }
+        }
     }
 }

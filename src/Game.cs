@@ -246,7 +246,8 @@ namespace PolygonFrenzy
                 _page.DoLevelBegin(_levelIndex);
             }
 
-            // recreate boundary
+            // recreate boundary, the last level's walls taken out first
+            if (_bounds != null) _bounds.Remove(_physics);
             _bounds = new Boundary(new Vector2(680, 600), new Vector2(240, 200), 100.0f, _physics);
         }
 

@@ -15,6 +15,7 @@ using System.Net.NetworkInformation;
 using System.Collections.Generic;
 using System.Xml;
 using System.IO;
+using System.Globalization;
 
 namespace PolygonFrenzy
 {
@@ -307,7 +308,7 @@ namespace PolygonFrenzy
 
         private void onSubmitClick(object sender, MouseButtonEventArgs e)
         {
-            if (string.IsNullOrEmpty(txPlayerName.Text) || txPlayerName.Text.Contains("&")) return;
+            if (string.IsNullOrEmpty(txPlayerName.Text) || txPlayerName.Text.Contains("&") || _webClient.IsBusy) return;
 
             sendScore(txPlayerName.Text);
 
@@ -390,7 +391,7 @@ namespace PolygonFrenzy
                 int levelReached = _game.Level;
                 int died = _game.DeadCount + 1; //for Level1
                 int frozen = _game.FreezeCount;
-                float time = _game.TimeTaken.Seconds;
+                float time = (float)_game.TimeTaken.TotalSeconds;
 
                 return (levelReached * 7500) + ((levelReached - died) * 1500) + ((levelReached-frozen) * 2500) - (int)(time * 15);
             }
@@ -411,8 +412,8 @@ namespace PolygonFrenzy
                 h.Frozen = frozen;
                 h.Time = getTimeString(TimeSpan.FromMinutes(timeTaken));
 
-                string queryString = "user_id=" + "public" + "&user_name=" + HttpUtility.UrlEncode(username) + "&score=" + score + "&level_reached=" + levelReached + "&time_taken=" + timeTaken + "&num_dead=" + died + "&num_frozen=" + frozen + "&ip_address=" + "null" + "&";
-                string hashQueryString = "k=" + SHA.GetHash("public" + username + score.ToString() + levelReached.ToString() + timeTaken.ToString() + died.ToString() + frozen.ToString() + "null" + "HIGHSCORE_SALT_PLACEHOLDER");
+                string queryString = "user_id=" + "public" + "&user_name=" + HttpUtility.UrlEncode(username) + "&score=" + score + "&level_reached=" + levelReached + "&time_taken=" + timeTaken.ToString(CultureInfo.InvariantCulture) + "&num_dead=" + died + "&num_frozen=" + frozen + "&ip_address=" + "null" + "&";
+                string hashQueryString = "k=" + SHA.GetHash("public" + username + score.ToString() + levelReached.ToString() + timeTaken.ToString(CultureInfo.InvariantCulture) + died.ToString() + frozen.ToString() + "null" + "HIGHSCORE_SALT_PLACEHOLDER");
 
                 string url = _hsSetUrl + queryString + hashQueryString;
 
@@ -463,7 +464,7 @@ namespace PolygonFrenzy
                                 reader.ReadStartElement();
                                 _strTime = reader.Value;
 
-                                TimeSpan t = TimeSpan.FromMinutes(double.Parse(_strTime));
+                                TimeSpan t = TimeSpan.FromMinutes(double.Parse(_strTime, CultureInfo.InvariantCulture));
                                 _strTime = getTimeString(t);
                             }
                             else if (reader.Name == "num_dead")

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Reflection;
 using System.Windows;
 using System.Windows.Media;
 using System.Xml.Linq;
@@ -61,6 +62,9 @@ namespace PolygonFrenzy.Tests
             Driver d = new Driver();
             d.Play();
             d.Die();
+            // A game of a minute and a half
+            object game = typeof(MainPage).GetField("_game", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(d.Page);
+            typeof(Game).GetField("_playTime", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(game, TimeSpan.FromSeconds(90));
             d.Do("click tbExit");
             Assert.Equal("1", d.Page.tbLevelReached1.Text);
             Assert.Equal("st", d.Page.tbStatText12.Text);
@@ -71,7 +75,14 @@ namespace PolygonFrenzy.Tests
             Assert.Equal(Visibility.Visible, d.Page.gdSubmitHighscore.Visibility);
             Assert.DoesNotContain("<highscore>", list());
 
-            d.Do("type txPlayerName Ann Lee\nclick tbSubmit");
+            // Not while the highscore list is still loading: the same name goes again once it is in
+            Exception thrown = null;
+            Application.Current.UnhandledException += delegate(object sender, ApplicationUnhandledExceptionEventArgs e) { thrown = e.ExceptionObject; };
+            d.Do("type txPlayerName Ann Lee\nclick tbHighscores\nclick tbBack2\nclick tbSubmit");
+            Assert.Null(thrown);
+            Assert.Equal(Visibility.Visible, d.Page.gdSubmitHighscore.Visibility);
+            Assert.True(d.WaitFor(() => d.Page.dgHighscores.ItemsSource != null, 2000));
+            d.Do("click tbSubmit");
             Assert.Equal(Visibility.Collapsed, d.Page.gdSubmitHighscore.Visibility);
             Assert.True(d.WaitFor(() => list().Contains("<highscore>"), 2000));
             XElement row = XElement.Parse(list()).Element("highscore");
@@ -79,9 +90,9 @@ namespace PolygonFrenzy.Tests
             Assert.Equal("1", (string)row.Element("level_reached"));
             Assert.Equal("1", (string)row.Element("num_dead"));
             Assert.Equal("0", (string)row.Element("num_frozen"));
+            Assert.Equal("1.5", (string)row.Element("time_taken"));
             // Level 1, died once, never frozen, less 15 a second
-            int seconds = TimeSpan.FromMinutes(double.Parse((string)row.Element("time_taken"))).Seconds;
-            Assert.Equal(7500 - 1500 + 2500 - 15 * seconds, (int)row.Element("score"));
+            Assert.Equal(7500 - 1500 + 2500 - 15 * 90, (int)row.Element("score"));
         }
 
         [Fact]
