@@ -168,7 +168,7 @@ namespace PolygonFrenzy
             // afterwards.
             _part.Geom.CollisionEnabled = true;
             // Set properties
-            _activeTime = TimeSpan.FromSeconds(0);
+            _activeTime = TimeSpan.Zero;
             _part.Body.ResetDynamics();
             _isFading = false;
             _part.Opacity = 1;

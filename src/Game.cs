@@ -182,7 +182,7 @@ namespace PolygonFrenzy
 			_canvas.Children.Add(_player.Sprite);
 
 			// A zero-length update draws the new player once before any frame time passes.
-			_player.Update(TimeSpan.FromSeconds(0));
+			_player.Update(TimeSpan.Zero);
 		}
 
         /// <summary>
@@ -254,19 +254,19 @@ namespace PolygonFrenzy
         public void LoadNext()
         {
 			_player.Reset();
-			_player.Update(new TimeSpan());
+			_player.Update(TimeSpan.Zero);
 
             // A level's number is also its polygon count, so each level adds one polygon.
             NewLevel(++_levelIndex, true);
 
 			// This records the total play time at the point the next level starts.
-			_timeToReach = TimeSpan.FromSeconds(_playTime.TotalSeconds);
+			_timeToReach = _playTime;
         }
 
         public void Reset()
         {
 			_player.Reset();
-			_player.Update(TimeSpan.FromMinutes(0));
+			_player.Update(TimeSpan.Zero);
 
             NewLevel(_levelIndex, true);
         }
@@ -277,8 +277,8 @@ namespace PolygonFrenzy
 			deletePolygons();
 
 			// The elapsed time is kept in TimeTaken before the play clock returns to zero.
-			_timeToReach = TimeSpan.FromSeconds(_playTime.TotalSeconds);
-			_playTime = TimeSpan.FromSeconds(0);
+			_timeToReach = _playTime;
+			_playTime = TimeSpan.Zero;
 
 			updatePlayClock();
 		}
@@ -407,7 +407,7 @@ namespace PolygonFrenzy
 			}
         }
 
-        public void Update(TimeSpan e)
+        public void Update(TimeSpan elapsed)
         {
 			if (_page.IsPaused)
 			{
@@ -415,9 +415,8 @@ namespace PolygonFrenzy
 				return;
 			}
 
-            // Despite the name, this value is in seconds: the frame time plus whatever was left
-            // over from the last frame.
-            double deltaMilliseconds = e.TotalSeconds + _remainingTime;
+            // The frame time plus whatever was left over from the last frame.
+            double deltaSeconds = elapsed.TotalSeconds + _remainingTime;
 
             // check for end of combo chain
             if (_comboChain > 0 && (DateTime.Now - _lastDestTime) >= _comboTimeout)
@@ -439,12 +438,12 @@ namespace PolygonFrenzy
             // The physics steps in fixed 1 ms slices, so a 16 ms frame runs about 16 steps. Any
             // remainder of 1 ms or less carries into _remainingTime for the next frame, which
             // keeps the simulation rate independent of the frame rate.
-            while (deltaMilliseconds > 0.001)
+            while (deltaSeconds > 0.001)
             {
                 _physics.Update(0.001f);
-                deltaMilliseconds -= 0.001f;
+                deltaSeconds -= 0.001f;
             }
-            _remainingTime = deltaMilliseconds;
+            _remainingTime = deltaSeconds;
 
             for (int i = 0; i < _polygons.Count; i++)
             {
@@ -453,14 +452,14 @@ namespace PolygonFrenzy
 
 			if (_player != null)
 			{
-				_player.Update(e);
+				_player.Update(elapsed);
 			}
 
 			// The play clock only advances while no menu is showing, even though physics keeps
 			// running.
 			if (!_page.IsMenuActive)
 			{
-				_playTime = _playTime.Add(e);
+				_playTime = _playTime.Add(elapsed);
 				updatePlayClock();
 			}
 

@@ -193,8 +193,8 @@ namespace PolygonFrenzy
             // rotation 0, r = PI/2 and the bullet starts at (240, 230).
             Vector2 pinit = _part.Body.Position;
             float r = _part.Body.Rotation + (float)(Math.PI / 2.0);
-            pos.X = pinit.X + 30f * (float)Math.Cos((double)r);
-            pos.Y = pinit.Y + 30f * (float)Math.Sin((double)r);
+            pos.X = pinit.X + 30f * (float)Math.Cos(r);
+            pos.Y = pinit.Y + 30f * (float)Math.Sin(r);
             // Get a bullet object from the pool
             Bullet b = _bullets.Fetch();
             // Initialize the bullet as needed
@@ -210,8 +210,8 @@ namespace PolygonFrenzy
             b.Position = pos;
             b.Rotation = r;
             // pos is reused as the impulse: 200 along the same angle, e.g. (0, 200) at rotation 0.
-            pos.X = 200f * (float)Math.Cos((double)r);
-            pos.Y = 200f * (float)Math.Sin((double)r);
+            pos.X = 200f * (float)Math.Cos(r);
+            pos.Y = 200f * (float)Math.Sin(r);
             b.Body.ApplyImpulse(pos);
             // Store it in the active bullets list
             _activeBullets.Add(b);
@@ -309,16 +309,16 @@ namespace PolygonFrenzy
             _bullets.Clear();
         }
         // Update this player
-        public void Update(TimeSpan e)
+        public void Update(TimeSpan elapsed)
         {
             // Update emitter
-            _emitter.Update(e);
+            _emitter.Update(elapsed);
             // Update all active bullets
             for (int i = 0; i < _activeBullets.Count; i++)
             {
                 // Bullets keep updating during game over, since the early return comes after this
                 // loop.
-                _activeBullets[i].Update(e);
+                _activeBullets[i].Update(elapsed);
                 // Remove any dead bullets
                 if (!_activeBullets[i].IsActive)
                 {
@@ -394,8 +394,8 @@ namespace PolygonFrenzy
                 }
                 // Components of roation
                 float r = _part.Body.Rotation + (float)(Math.PI / 2.0);
-                _p.X = 30f * (float)Math.Cos((double)r);
-                _p.Y = 30f * (float)Math.Sin((double)r);
+                _p.X = 30f * (float)Math.Cos(r);
+                _p.Y = 30f * (float)Math.Sin(r);
                 _part.Body.ApplyImpulse(_p);
                 // Play thruster sound
                 if (MainPage.IsAudioEnabled && (_media.CurrentState != MediaElementState.Playing))
