@@ -122,7 +122,7 @@ namespace PolygonFrenzy
         {
             if (IsAudioEnabled)
             {
-                mSoundPlayer.Position = TimeSpan.FromMilliseconds(0.0);
+                mSoundPlayer.Position = TimeSpan.Zero;
                 mSoundPlayer.Play();
             }
         }
@@ -298,9 +298,7 @@ namespace PolygonFrenzy
 
             if (e.Result.Length > 2)
             {
-                List<Highscore> ScoreList = processScores(e.Result);
-                
-                dgHighscores.ItemsSource = ScoreList;
+                dgHighscores.ItemsSource = processScores(e.Result);
 
                 tbLoading.Visibility = Visibility.Collapsed;
             }
@@ -404,13 +402,6 @@ namespace PolygonFrenzy
                 int died = _game.DeadCount;
                 int frozen = _game.FreezeCount;
                 double timeTaken = _game.TimeTaken.TotalMinutes;
-                Highscore h = new Highscore();
-                h.Player = username;
-                h.Score = score;
-                h.Level = levelReached;
-                h.Died = died;
-                h.Frozen = frozen;
-                h.Time = getTimeString(TimeSpan.FromMinutes(timeTaken));
 
                 string queryString = "user_id=" + "public" + "&user_name=" + HttpUtility.UrlEncode(username) + "&score=" + score + "&level_reached=" + levelReached + "&time_taken=" + timeTaken.ToString(CultureInfo.InvariantCulture) + "&num_dead=" + died + "&num_frozen=" + frozen + "&ip_address=" + "null" + "&";
                 string hashQueryString = "k=" + SHA.GetHash("public" + username + score.ToString() + levelReached.ToString() + timeTaken.ToString(CultureInfo.InvariantCulture) + died.ToString() + frozen.ToString() + "null" + "HIGHSCORE_SALT_PLACEHOLDER");
@@ -442,7 +433,6 @@ namespace PolygonFrenzy
                             if (reader.Name == "user_id")
                             {
                                 reader.ReadStartElement();
-                                string _strPlayerId = reader.Value;
                             }
                             else if (reader.Name == "user_name")
                             {
@@ -480,7 +470,6 @@ namespace PolygonFrenzy
                             else if (reader.Name == "ip_address")
                             {
                                 reader.ReadStartElement();
-                                string _strIPAddress = reader.Value;
                             }
                             else if (reader.Name == "StartPosition")
                             {
@@ -492,7 +481,7 @@ namespace PolygonFrenzy
 
                         if (!string.IsNullOrEmpty(_strPlayer) && !string.IsNullOrEmpty(_strScore) && !string.IsNullOrEmpty(_strLevel) && !string.IsNullOrEmpty(_strDied) && !string.IsNullOrEmpty(_strFrozen))
                         {
-                            Highscore _temp = new Highscore
+                            rList.Add(new Highscore
                             {
                                 Player = _strPlayer,
                                 Score = int.Parse(_strScore),
@@ -500,9 +489,7 @@ namespace PolygonFrenzy
                                 Time = _strTime,
                                 Died = int.Parse(_strDied),
                                 Frozen = int.Parse(_strFrozen)
-                            };
-
-                            rList.Add(_temp);
+                            });
 
                             _strPlayer = "";
                             _strLevel = "";
@@ -553,10 +540,10 @@ namespace PolygonFrenzy
             {
                 IsMenuActive = true;
                 // animation
-                var _tempS = Animator.Animate(tbCompleteSTransform, new PropertyPath("(ScaleTransform.ScaleX)"), 0, 1.0, 1, 2, false);
-                var _tempS1 = Animator.Animate(tbCompleteSTransform, new PropertyPath("(ScaleTransform.ScaleY)"), 0, 1.0, 1, 2, false);
+                var storyboard = Animator.Animate(tbCompleteSTransform, new PropertyPath("(ScaleTransform.ScaleX)"), 0, 1.0, 1, 2, false);
+                Animator.Animate(tbCompleteSTransform, new PropertyPath("(ScaleTransform.ScaleY)"), 0, 1.0, 1, 2, false);
 
-                _tempS.Completed += new EventHandler(onLevelCompleteAnimationComplete);
+                storyboard.Completed += new EventHandler(onLevelCompleteAnimationComplete);
             }
 
             public void DoLevelBegin(int level) // jiayou! 加油!
@@ -567,10 +554,10 @@ namespace PolygonFrenzy
                 tbLevel.Text = "Level " + (level).ToString();
 
                 // animation
-                var _tempS = Animator.Animate(tbLevelSTransform, new PropertyPath("(ScaleTransform.ScaleX)"), 0, 1.0, 1, 0, false);
-                var _tempS1 = Animator.Animate(tbLevelSTransform, new PropertyPath("(ScaleTransform.ScaleY)"), 0, 1.0, 1, 0, false);
+                var storyboard = Animator.Animate(tbLevelSTransform, new PropertyPath("(ScaleTransform.ScaleX)"), 0, 1.0, 1, 0, false);
+                Animator.Animate(tbLevelSTransform, new PropertyPath("(ScaleTransform.ScaleY)"), 0, 1.0, 1, 0, false);
 
-                _tempS.Completed += new EventHandler(onLevelBeginAnimationComplete);
+                storyboard.Completed += new EventHandler(onLevelBeginAnimationComplete);
             }
 
             public void DoSkillCommentary(int combo)
