@@ -30,7 +30,7 @@ namespace PolygonFrenzy
         private int _comboChain = 0;
         private DateTime _lastDestTime = DateTime.Now;
         private TimeSpan _comboTimeout = TimeSpan.FromSeconds(1.0);
-        private Vector2 _p = new Vector2();
+        private Vector2 _position = new Vector2();
         private float _radius = 15.0f;
         private bool _pageNotified = false;
 
@@ -206,16 +206,16 @@ namespace PolygonFrenzy
                 // (35, 25). From index 12 on, rows start at Y 305, so i = 13 lands at (105, 305).
                 if (i < 12)
                 {
-                    _p.X = 35 + (i % 6) * 70;
-                    _p.Y = 25 + (i / 6) * 70;
+                    _position.X = 35 + (i % 6) * 70;
+                    _position.Y = 25 + (i / 6) * 70;
                 }
                 else
                 {
-                    _p.X = 35 + (i % 6) * 70;
-                    _p.Y = 305 + ((i - 12) / 6) * 70;
+                    _position.X = 35 + (i % 6) * 70;
+                    _position.Y = 305 + ((i - 12) / 6) * 70;
                 }
 
-                p.Body.Position = _p;
+                p.Body.Position = _position;
                 p.Update();
 
                 addPolygon(p);

@@ -61,7 +61,7 @@ namespace PolygonFrenzy
         /// <summary>
         /// Thrust impulse, overwritten on every thrusting call.
         /// </summary>
-        private Vector2 _p = new Vector2();
+        private Vector2 _impulse = new Vector2();
         public bool CanShoot
         {
             // Allows one shot per 500 ms. _lastShotTime starts at the default DateTime, so the
@@ -394,9 +394,9 @@ namespace PolygonFrenzy
                 }
                 // Components of roation
                 float r = _part.Body.Rotation + (float)(Math.PI / 2.0);
-                _p.X = 30f * (float)Math.Cos(r);
-                _p.Y = 30f * (float)Math.Sin(r);
-                _part.Body.ApplyImpulse(_p);
+                _impulse.X = 30f * (float)Math.Cos(r);
+                _impulse.Y = 30f * (float)Math.Sin(r);
+                _part.Body.ApplyImpulse(_impulse);
                 // Play thruster sound
                 if (MainPage.IsAudioEnabled && (_media.CurrentState != MediaElementState.Playing))
                     _media.Play();
